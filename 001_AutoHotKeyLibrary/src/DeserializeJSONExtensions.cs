@@ -26,6 +26,7 @@ namespace AutoHotKeyLibrary
             try
             {
                 extensionContent = JObject.Parse(jsonFile);
+                IsValidJSONFormat = true;
             }
             catch (JsonReaderException ex)
             {
@@ -48,5 +49,7 @@ namespace AutoHotKeyLibrary
         {
             get { return _schemаCallStatistics; }
         }
+
+        public bool IsValidJSONFormat { get; private set; }
     }
 }

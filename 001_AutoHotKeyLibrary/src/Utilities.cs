@@ -323,13 +323,12 @@ namespace AutoHotKeyLibrary
             // No tabs are available
             if (json == "no data!")
             {
-                // Create empty file
-                using (var tebFileToBeCreated = File.Create(json))
-                {
-                    logger.Info("Can not SaveJSONContactsTabsFileAsync: No tabs are available - creating new file");
+                // Empty the tabs file
+                await FileManager.SaveJSONContentToFileAsync(ContactsTabsFilename, string.Empty);
+                FileManager.ReloadContactsTabs();
+                logger.Info("Can not SaveJSONContactsTabsFileAsync: No tabs are available - emptying the tabs file");
 
-                    return false;
-                }
+                return false;
             }
 
             // Check JSON scheme so it can be loaded
@@ -418,6 +417,22 @@ namespace AutoHotKeyLibrary
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Answers the ringing call on the user's phone
+        /// </summary>
+        public static Task<bool> CreateUserAnswerAsync()
+        {
+            return SendUserRequestAsync(RequestedUrls.CreateUserAnswerRequestedUrl());
+        }
+
+        /// <summary>
+        /// Hangs up the user's calls through the registry hangup URL
+        /// </summary>
+        public static Task<bool> CreateUserHangupAsync()
+        {
+            return SendUserRequestAsync(RegistrySettings.GetМandatoryRegistryHangupUrl());
         }
 
         /// <summary>

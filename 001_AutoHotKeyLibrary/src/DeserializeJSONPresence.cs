@@ -1,0 +1,17 @@
+namespace AutoHotKeyLibrary
+{
+    /// <summary>
+    /// The presence text parsed by DeserializeJSONExtensions.
+    /// </summary>
+    public class DeserializeJSONPresence : DeserializeJSONExtensions
+    {
+        public DeserializeJSONPresence(string jsonFile) : base(jsonFile)
+        {
+        }
+
+        public SchemаExtensions PresenceExtensions
+        {
+            get { return SchemаExtensions; }
+        }
+    }
+}
