@@ -154,7 +154,7 @@ namespace AutoHotKeyMelnoDex
 
             while (isCallManagerRunning == true)
             {
-                Exception lastException = null;
+                WebException lastException = null;
                 try
                 {
                     CallStatisticsJSONfile = await Utilities.DownloadCallStatisticsJSONFileAsync();

@@ -16,7 +16,7 @@ namespace AutoHotKeyMelnoDex {
             try {
                 isUserAnswered = await Utilities.CreateUserAnswerAsync();
             } catch (WebException exc) {
-                var statusWindow = new ServerStatusWindow(exc.Message, false);
+                var statusWindow = new Views.ServerStatusWindowView(exc.Message, false);
                 statusWindow.Show();
                 return false;
             }
@@ -31,7 +31,7 @@ namespace AutoHotKeyMelnoDex {
             try {
                 isUserHangup = await Utilities.CreateUserHangupAsync();
             } catch (WebException exc) {
-                var statusWindow = new ServerStatusWindow(exc.Message, false);
+                var statusWindow = new Views.ServerStatusWindowView(exc.Message, false);
                 statusWindow.Show();
                 return false;
             }

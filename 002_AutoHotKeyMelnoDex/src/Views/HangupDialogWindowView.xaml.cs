@@ -3,7 +3,7 @@ using System.Windows;
 using AutoHotKeyLibrary;
 using AutoHotKeyMelnoDex.Properties;
 using AutoHotKeyMelnoDex.ViewModels;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using NLog;
 
 namespace AutoHotKeyMelnoDex.Views
@@ -28,7 +28,7 @@ namespace AutoHotKeyMelnoDex.Views
             var uri = RegistrySettings.GetМandatoryRegistryHangupUrl();
             // The request is not awaited, so the window appears at once whatever the server
             // answers.
-            Task task = Helpers.SendUserRequestAsync(uri, Resources.Hangup, callBack);
+            Task task = Helpers.SendUserRequestAsync(uri, Properties.Resources.Hangup, callBack);
 
             TimerWindowViewModel viewModel = new TimerWindowViewModel(this, 2000);
             
@@ -43,6 +43,8 @@ namespace AutoHotKeyMelnoDex.Views
         {
             logger.Debug($"Hangup result is: {isHangupSuccessful}");
         }
+
+        private void buttonClose_Click(object sender, RoutedEventArgs e) => Close();
 
         void ICloseable.Close()
         {

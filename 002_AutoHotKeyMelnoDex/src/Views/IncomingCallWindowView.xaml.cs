@@ -32,6 +32,12 @@ namespace AutoHotKeyMelnoDex.Views
             logger.Debug("Incoming call window started");
         }
 
+        private async void buttonIncomingAnswer_Click(object sender, RoutedEventArgs e) => await CallManagerUserActions.SendUserAnswerAsync();
+
+        private async void buttonIncomingHangup_Click(object sender, RoutedEventArgs e) => await CallManagerUserActions.SendUserHangupAsync();
+
+        private void buttonClose_Click(object sender, RoutedEventArgs e) => Close();
+
         void ICloseable.Close()
         {
             this.Close();

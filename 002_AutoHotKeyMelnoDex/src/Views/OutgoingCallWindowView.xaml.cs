@@ -28,6 +28,10 @@ namespace AutoHotKeyMelnoDex.Views
             logger.Debug("Outgoing call window started");
         }
         
+        private async void buttonOutgoingHangup_Click(object sender, RoutedEventArgs e) => await CallManagerUserActions.SendUserHangupAsync();
+
+        private void buttonClose_Click(object sender, RoutedEventArgs e) => Close();
+
         void ICloseable.Close()
         {
             this.Close();
