@@ -478,9 +478,8 @@ namespace AutoHotKeyLibrary
                     return false;
                 }
 
-                // Throws ArgumentException if the value is absent, because DeleteValue is called
-                // without the throwOnMissing=false overload.
-                key.DeleteValue("windowsLoggedUserAPIUsername");
+                // An absent value is not an error, so the password delete that follows still runs.
+                key.DeleteValue("windowsLoggedUserAPIUsername", false);
                 return true;
             }
         }
@@ -495,7 +494,7 @@ namespace AutoHotKeyLibrary
                     return false;
                 }
 
-                key.DeleteValue("windowsLoggedUserAPIPassword");
+                key.DeleteValue("windowsLoggedUserAPIPassword", false);
                 return true;
             }
         }
@@ -520,8 +519,8 @@ namespace AutoHotKeyLibrary
         }
 
         /// <summary>
-        /// Runs the username delete first. If the username value is absent, that delete throws, and
-        /// the password is not deleted.
+        /// Runs the username delete first. An absent username value does not stop the password
+        /// delete.
         /// </summary>
         public static void DeleteRegistryWindowsLoggedUserAPISettings()
         {

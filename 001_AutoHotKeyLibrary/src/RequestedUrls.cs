@@ -119,8 +119,8 @@ namespace AutoHotKeyLibrary
             var registryUsername = RegistrySettings.GetRegistryWindowsLoggedUserAPIUsernameString();
             var registryPassword = RegistrySettings.GetRegistryWindowsLoggedUserAPIPasswordString();
 
-            Uri requestedUri = new Uri(RequestedUrlWindowsLoggedUser.Replace("<%username%>", registryUsername)
-                                         .Replace("<%password%>", registryPassword)
+            Uri requestedUri = new Uri(RequestedUrlWindowsLoggedUser.Replace("<%username%>", Uri.EscapeDataString(registryUsername))
+                                         .Replace("<%password%>", Uri.EscapeDataString(registryPassword))
                                          .Replace("<%windowsUsername%>", loggedUsername));
             return requestedUri;
         }
@@ -139,8 +139,8 @@ namespace AutoHotKeyLibrary
                 return null;
             }
 
-            Uri requestedUri = new Uri(RequestedUrlWindowsLoggedUser.Replace("<%username%>", registryUsername)
-                                         .Replace("<%password%>", registryPassword)
+            Uri requestedUri = new Uri(RequestedUrlWindowsLoggedUser.Replace("<%username%>", Uri.EscapeDataString(registryUsername))
+                                         .Replace("<%password%>", Uri.EscapeDataString(registryPassword))
                                          .Replace("<%windowsUsername%>", windowsUsername));
             return requestedUri;
         }

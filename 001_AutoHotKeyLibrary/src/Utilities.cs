@@ -33,9 +33,9 @@ namespace AutoHotKeyLibrary
 
             var url = RegistrySettings.GetRegistryUrlForCall();
 
-            // The placeholder is replaced verbatim, so the number goes into the URL without
-            // escaping, and every occurrence of "<%number%>" is substituted.
-            url = url.Replace("<%number%>", phoneNumber);
+            // The number is escaped for the query, and every occurrence of "<%number%>" is
+            // substituted.
+            url = url.Replace("<%number%>", Uri.EscapeDataString(phoneNumber));
             try
             {
                 // Any status other than 200 that does not throw falls through and returns false.

@@ -99,7 +99,7 @@ namespace AutoHotKeyMelnoDex.Tests
         {
             TestPbx.Start();
             Registry.SetValue(RegistrySettings.ApplicationRegistryKeyName, "windowsLoggedUserAPIUsername", "api");
-            Registry.SetValue(RegistrySettings.ApplicationRegistryKeyName, "windowsLoggedUserAPIPassword", "api-secret");
+            Registry.SetValue(RegistrySettings.ApplicationRegistryKeyName, "windowsLoggedUserAPIPassword", "api&secret+1");
 
             var settings = await Utilities.GetWindowsLoggedUserSettings();
             Assert.Equal("201", settings.Extensions.Extension);
@@ -109,6 +109,11 @@ namespace AutoHotKeyMelnoDex.Tests
             Registry.SetValue(RegistrySettings.ApplicationRegistryKeyName, "windowsLoggedUserAPIPassword", "wrong");
             var error = await Assert.ThrowsAsync<Exception>(() => Utilities.GetWindowsLoggedUserSettings());
             Assert.Contains("Extension is empty", error.Message);
+
+            // With the username already gone, the password is still deleted.
+            RegistrySettings.DeleteRegistryWindowsLoggedUserAPIUsernameString();
+            RegistrySettings.DeleteRegistryWindowsLoggedUserAPISettings();
+            Assert.Equal(string.Empty, RegistrySettings.GetRegistryWindowsLoggedUserAPIPasswordString());
         }
     }
 }
