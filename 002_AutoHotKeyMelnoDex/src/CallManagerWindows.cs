@@ -33,9 +33,11 @@ namespace AutoHotKeyMelnoDex
 
 			// Each window gets its own STA thread and dispatcher. Dispatcher.Run blocks until the
 			// Closed handler shuts that dispatcher down, which ends the thread.
+			var windowCreated = new ManualResetEventSlim();
 			var thread = new Thread(() =>
 			{
 				IncomingCallWindow = new IncomingCallWindowView(phoneUsername, phoneNumber);
+				windowCreated.Set();
 				IncomingCallWindow.Show();
 				IncomingCallWindow.Closed += (sender1, e1) => IncomingCallWindow.Dispatcher.InvokeShutdown(); ;
 				Dispatcher.Run();
@@ -45,6 +47,8 @@ namespace AutoHotKeyMelnoDex
 			// Background thread, so an open popup does not keep the process alive at exit.
 			thread.IsBackground = true;
 			thread.Start();
+			// The window is recorded before returning, so a second call event or a close sees it.
+			windowCreated.Wait();
 		}
 
 		public void CreateOutgoingCallWindow(string phoneUsername, string phoneNumber)
@@ -55,9 +59,11 @@ namespace AutoHotKeyMelnoDex
 				return;
 			}
 
+			var windowCreated = new ManualResetEventSlim();
 			var thread = new Thread(() =>
 			{
 				OutgoingCallWindow = new OutgoingCallWindowView(phoneUsername, phoneNumber);
+				windowCreated.Set();
 
 				OutgoingCallWindow.Show();
 				OutgoingCallWindow.Closed += (sender1, e1) => OutgoingCallWindow.Dispatcher.InvokeShutdown();
@@ -67,6 +73,7 @@ namespace AutoHotKeyMelnoDex
 			thread.SetApartmentState(ApartmentState.STA);
 			thread.IsBackground = true;
 			thread.Start();
+			windowCreated.Wait();
 		}
 
 		/// <summary>
@@ -80,7 +87,8 @@ namespace AutoHotKeyMelnoDex
 				serverStatusWindow = new ServerStatusWindowView( message, isRemoteServerConnected);
 
 				serverStatusWindow.Show();
-				serverStatusWindow.Closed += (sender1, e1) => serverStatusWindow.Dispatcher.InvokeShutdown();
+				// The closed window's own dispatcher, as the field may already hold a later window.
+				serverStatusWindow.Closed += (sender1, e1) => ((Window)sender1).Dispatcher.InvokeShutdown();
 				Dispatcher.Run();
 			});
 

@@ -53,9 +53,9 @@ namespace AutoHotKeyMelnoDex
 				var contactsPhoneNumbers = contacts.Value.Numbers;
 				var contactName = contacts.Key;
 
-				// Only the last number enumerated is kept; a contact with no numbers gets an empty
-				// string.
-				foreach (var numbers in contactsPhoneNumbers)
+				// Only the last number enumerated is kept; a contact with no numbers, or with null
+				// numbers, gets an empty string.
+				foreach (var numbers in contactsPhoneNumbers ?? new Dictionary<string, string>())
 				{
 					phoneNumber = numbers.Key;
 				}

@@ -80,8 +80,7 @@ namespace AutoHotKeyMelnoDex
             // matched, so polling never starts.
             if (_contactsModel.Count == 0 || SchemaExtensionsAndContacts.Extensions.Count == 0)
             {
-                // This callback is invoked without a null check, unlike the later ones.
-                taskCallManagerCallBack.Invoke(false, "Call statistics tracker could not found contacts");
+                taskCallManagerCallBack?.Invoke(false, "Call statistics tracker could not found contacts");
                 return false;
             }
 
@@ -89,8 +88,8 @@ namespace AutoHotKeyMelnoDex
             var waitingAttemptsCounter = 0;
             while (IsCallStatisticsTrackerRunning)
             {
-                // The counter is shared by all three wait reasons and never reset after a success,
-                // so ten failed seconds in total, even spread over a long run, end the loop.
+                // The counter is shared by all three wait reasons and reset after a success, so ten
+                // failed seconds in a row end the loop.
                 if (waitingAttemptsCounter == 10)
                 {
                     logger.Error($"Update contact status failed: (waiting 10 times failure)");
@@ -136,6 +135,7 @@ namespace AutoHotKeyMelnoDex
                 // Reached only when the JSON text is present, the server is online and the
                 // presence JSON parsed.
                 FindContactsStatusTokens();
+                waitingAttemptsCounter = 0;
 
                 taskCallManagerCallBack?.Invoke(true, Properties.Resources.Success);
                 await Task.Delay(1000);

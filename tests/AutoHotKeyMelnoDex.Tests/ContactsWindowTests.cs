@@ -38,6 +38,10 @@ namespace AutoHotKeyMelnoDex.Tests
             Assert.Equal("2", tabs.TabNames["support"].TemplateSize);
 
             Assert.Empty(new ContactListTabsAdapter(string.Empty).TabListByExtensions);
+
+            // A contact whose numbers are null gets an empty number.
+            var noNumbers = new ContactListContentAdapter("{\"Contacts\": {\"Nora\": {\"Numbers\": null}}}", string.Empty).ContactsModelList;
+            Assert.Equal(string.Empty, Assert.Single(noNumbers).PhoneNumber);
         }
 
         [Fact]
