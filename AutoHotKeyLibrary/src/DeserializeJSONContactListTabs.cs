@@ -1,12 +1,12 @@
 namespace AutoHotKeyLibrary
 {
-    public class DeserializeJSONContactListTabs : DeserializeJSONObject<SchemаContactListTabs>
+    public class DeserializeJSONContactListTabs : DeserializeJSONObject<SchemaContactListTabs>
     {
         public DeserializeJSONContactListTabs(string jsonFile) : base(jsonFile)
         {
         }
 
-        public SchemаContactListTabs ContactListTabs
+        public SchemaContactListTabs ContactListTabs
         {
             get { return JSONSchema; }
         }

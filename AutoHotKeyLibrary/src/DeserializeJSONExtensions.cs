@@ -9,7 +9,7 @@ namespace AutoHotKeyLibrary
     public class DeserializeJSONExtensions
     {
         private const string MessageBoxTitle = "AutoHotKey";
-        private SchemаExtensions _schemаCallStatistics = new SchemаExtensions();
+        private SchemaExtensions _schemaCallStatistics = new SchemaExtensions();
         private static Logger logger = LogManager.GetCurrentClassLogger();
 
         /// <summary>
@@ -41,13 +41,13 @@ namespace AutoHotKeyLibrary
                 {
                     var extensionCalls = extensionProperty.Key;
                     var calls = extensionProperty.Value.ToObject<SchemaCalls>();
-                    this.SchemаExtensions.Extensions.Add(extensionCalls, calls);
+                    this.SchemaExtensions.Extensions.Add(extensionCalls, calls);
                 }
             }
         }
-        public SchemаExtensions SchemаExtensions
+        public SchemaExtensions SchemaExtensions
         {
-            get { return _schemаCallStatistics; }
+            get { return _schemaCallStatistics; }
         }
 
         public bool IsValidJSONFormat { get; private set; }

@@ -9,9 +9,9 @@ namespace AutoHotKeyLibrary
         {
         }
 
-        public SchemаExtensions PresenceExtensions
+        public SchemaExtensions PresenceExtensions
         {
-            get { return SchemаExtensions; }
+            get { return SchemaExtensions; }
         }
     }
 }

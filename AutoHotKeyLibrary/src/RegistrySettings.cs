@@ -88,7 +88,7 @@ namespace AutoHotKeyLibrary
         /// A stored string that is not an absolute URI makes the Uri constructor throw here,
         /// outside the try.
         /// </summary>
-        public static Uri GetМandatoryRegistryHangupUrl()
+        public static Uri GetMandatoryRegistryHangupUrl()
         {
             string registryUrlForHangupValue = String.Empty;
             string messageText = "Registry hangup url not found. Please, add registry settings.";

@@ -5,7 +5,7 @@ namespace AutoHotKeyLibrary
     /// <summary>
     /// The tabs file: the contacts window's tabs keyed by tab key, each listing its extensions.
     /// </summary>
-    public class SchemаContactListTabs
+    public class SchemaContactListTabs
     {
         public Dictionary<string, SchemaTabs> ContactTabs { get; set; } = new Dictionary<string, SchemaTabs>();
     }

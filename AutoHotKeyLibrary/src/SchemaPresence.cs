@@ -1,13 +1,12 @@
 namespace AutoHotKeyLibrary
 {
     using System.Collections.Generic;
-    using Newtonsoft.Json;
 
     /// <summary>
     /// The presence text: one entry per extension key ("user_ext"), each with its calls and
     /// phone status.
     /// </summary>
-    public class SchemаExtensions
+    public class SchemaExtensions
     {
         public Dictionary<string, SchemaCalls> Extensions { get; set; } = new Dictionary<string, SchemaCalls>();
     }
@@ -37,8 +36,7 @@ namespace AutoHotKeyLibrary
         /// <summary>
         /// The number calls are forwarded to; empty when forwarding is off.
         /// </summary>
-        [JsonProperty("Target")]
-        public string Тarget { get; set; }
+        public string Target { get; set; }
     }
 
     public class SchemaCallContent

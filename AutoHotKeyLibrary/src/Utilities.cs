@@ -432,7 +432,7 @@ namespace AutoHotKeyLibrary
         /// </summary>
         public static Task<bool> CreateUserHangupAsync()
         {
-            return SendUserRequestAsync(RegistrySettings.GetМandatoryRegistryHangupUrl());
+            return SendUserRequestAsync(RegistrySettings.GetMandatoryRegistryHangupUrl());
         }
 
         /// <summary>

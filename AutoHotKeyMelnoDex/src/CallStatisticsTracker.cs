@@ -88,7 +88,7 @@ namespace AutoHotKeyMelnoDex {
 
         private void SearchCallStatisticsToken(string jsonFile) {
             var schemaMixPbx = new DeserializeJSONExtensions(jsonFile);            
-            foreach (var jsonExtension in schemaMixPbx.SchemаExtensions.Extensions) {
+            foreach (var jsonExtension in schemaMixPbx.SchemaExtensions.Extensions) {
                 try {                    
                     string number = jsonExtension.Key;
                     // DND together with an active call gets the combined status and skips the

@@ -13,7 +13,7 @@ namespace AutoHotKeyMelnoDex
 	{
 		private static Logger logger = LogManager.GetCurrentClassLogger();
 
-		private readonly SchemаContactListTabs _contactListTabs;
+		private readonly SchemaContactListTabs _contactListTabs;
 
 		public Dictionary<string, HashSet<string>> TabListByExtensions { get; private set; } = new Dictionary<string, HashSet<string>>();
 

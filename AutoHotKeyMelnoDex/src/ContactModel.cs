@@ -29,7 +29,7 @@ namespace AutoHotKeyMelnoDex
         /// orange below 12 s, then MaxOrangeColor at 12 s and over.
         /// </summary>
         public const int CallIntervalSeconds = 4;
-        public const int CallInProgressЕxtended = 12;
+        public const int CallInProgressExtended = 12;
         public const string WhiteColor = "#ffffff";
         public const string MaxOrangeColor = "#ff6600";
         public const string YellowCallColor = "#ffffcc";
@@ -240,7 +240,7 @@ namespace AutoHotKeyMelnoDex
         {
             // The 12-second check comes first so that the later ranges only need to cover 0 to 11
             // s; a negative duration leaves the colour unchanged.
-            if (CallDurationSeconds >= CallInProgressЕxtended)
+            if (CallDurationSeconds >= CallInProgressExtended)
             {
                 ContactBackground = MaxOrangeColor;
                 return;
@@ -253,7 +253,7 @@ namespace AutoHotKeyMelnoDex
             {
                 ContactBackground = "#ffc299"; 
             }
-            if (CallDurationSeconds >= (CallIntervalSeconds * 2) && CallDurationSeconds < CallInProgressЕxtended)//8-12sec dark orange
+            if (CallDurationSeconds >= (CallIntervalSeconds * 2) && CallDurationSeconds < CallInProgressExtended)//8-12sec dark orange
             {
                 ContactBackground = "#ffa366"; 
             }

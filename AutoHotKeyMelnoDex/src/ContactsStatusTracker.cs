@@ -225,7 +225,7 @@ namespace AutoHotKeyMelnoDex
                     UpdateContactDNDStatus(contactForupdate, trackerExtention);
                     // Forwarding sets CallingContent before UpdateCalledInfo, so during a call the
                     // caller or callee text replaces the forwarding arrow.
-                    UpdateContactForwardNumber(contactForupdate, trackerExtention.Value.Forwards.Тarget);
+                    UpdateContactForwardNumber(contactForupdate, trackerExtention.Value.Forwards.Target);
 
                     var extensionSchemaCalls = trackerExtention.Value.Calls;
                     CheckContactForCalls(contactForupdate, extensionSchemaCalls);

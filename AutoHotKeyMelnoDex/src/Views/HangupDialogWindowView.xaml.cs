@@ -25,7 +25,7 @@ namespace AutoHotKeyMelnoDex.Views
             Top = SystemParameters.WorkArea.Height - Height;
             
             TaskCallCompletedCallBack callBack = HangupCallBack;
-            var uri = RegistrySettings.GetМandatoryRegistryHangupUrl();
+            var uri = RegistrySettings.GetMandatoryRegistryHangupUrl();
             // The request is not awaited, so the window appears at once whatever the server
             // answers.
             Task task = Helpers.SendUserRequestAsync(uri, Properties.Resources.Hangup, callBack);
