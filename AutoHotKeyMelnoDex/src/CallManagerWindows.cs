@@ -39,7 +39,7 @@ namespace AutoHotKeyMelnoDex
 				IncomingCallWindow = new IncomingCallWindowView(phoneUsername, phoneNumber);
 				windowCreated.Set();
 				IncomingCallWindow.Show();
-				IncomingCallWindow.Closed += (sender1, e1) => IncomingCallWindow.Dispatcher.InvokeShutdown(); ;
+				IncomingCallWindow.Closed += (sender1, e1) => IncomingCallWindow.Dispatcher.InvokeShutdown();
 				Dispatcher.Run();
 			});
 
@@ -135,7 +135,7 @@ namespace AutoHotKeyMelnoDex
 			}
 			else
 			{
-				window.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Threading.ThreadStart(window.Close));
+				window.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(window.Close));
 			}
 		}
 	}

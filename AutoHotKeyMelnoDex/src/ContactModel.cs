@@ -83,9 +83,9 @@ namespace AutoHotKeyMelnoDex
 
         private string _contactBackground = WhiteColor;
         private string _contactBorderBrush = HexColorContactBorder;
-        private string _callingContent = System.String.Empty;
-        private string _forwardNumber = System.String.Empty;
-        private string _callDuration = System.String.Empty;
+        private string _callingContent = string.Empty;
+        private string _forwardNumber = string.Empty;
+        private string _callDuration = string.Empty;
         private HashSet<string> _autoTabNames = new HashSet<string>();
 
         public HashSet<string> AutoTabNames

@@ -22,7 +22,7 @@ namespace AutoHotKeyMelnoDex
         /// Counts every construction for the debug log; it is never decremented.
         /// </summary>
         public static int instanceCount = 0;
-        private static readonly Logger logger = NLog.LogManager.GetCurrentClassLogger();
+        private static readonly Logger logger = LogManager.GetCurrentClassLogger();
         private IList<ContactModel> _contactsModel = new List<ContactModel>();
         private List<ContactModel> _contactsToReset = new List<ContactModel>();
         private readonly CultureInfo _cultureInfo = new CultureInfo("en-US", false);
@@ -245,7 +245,7 @@ namespace AutoHotKeyMelnoDex
             if (callsContent.Count > 0)
             {
                 logger.Debug(contactForUpdate.Name + " in call; ");
-                var longestCallContent = AutoHotKeyLibrary.Utilities.GetLongestCallContent(callsContent);
+                var longestCallContent = Utilities.GetLongestCallContent(callsContent);
                 UpdateCallChannelState(contactForUpdate, longestCallContent);
                 UpdateContactCallDuration(contactForUpdate, longestCallContent.Duration);
                 UpdateContactCallType(contactForUpdate, longestCallContent);

@@ -32,7 +32,7 @@ namespace AutoHotKeyMelnoDex
 
 		private void TimerTick(object sender, EventArgs e)
 		{
-			DispatcherTimer timer = (System.Windows.Threading.DispatcherTimer)sender;
+			DispatcherTimer timer = (DispatcherTimer)sender;
 			// Stopped and unhooked first so the window is closed only once.
 			timer.Stop();
 			timer.Tick -= TimerTick;
