@@ -27,7 +27,7 @@ namespace AutoHotKeyLibrary
             var jsonFile = "";
             //Create file if it does not exist
             var outputFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-    "melnodex_contacts.json");
+    Utilities.ContactsFilename);
             // An empty file is created on first use so the read below can go ahead. An empty file
             // yields no contacts.
             if (File.Exists(outputFile) == false)

@@ -77,7 +77,7 @@ namespace AutoHotKeyMelnoDex
 			// The fixed "All" tab is added first, so a configured tab with the key
 			// AllAvailableContacts is skipped.
 			TabContent tabContent = new TabContent("All", "1");
-			TabNames.Add("AllAvailableContacts", tabContent);
+			TabNames.Add(Utilities.AllAvailableContactsTabName, tabContent);
 
 			foreach (KeyValuePair<string, SchemaTabs> contactTabs in _contactListTabs.ContactTabs)
 			{

@@ -168,7 +168,7 @@ namespace AutoHotKeyMelnoDex
             {
                 contactForUpdate.CallDurationSeconds = 0;
                 contactForUpdate.CallDuration = string.Empty;
-                contactForUpdate.ContactBackground = "#ffffff";
+                contactForUpdate.ContactBackground = ContactModel.WhiteColor;
                 contactForUpdate.ContactCallType = ContactModel.CallType.None;
                 contactForUpdate.CallChannelState = ContactModel.ChannelState.None;
             }
@@ -260,7 +260,7 @@ namespace AutoHotKeyMelnoDex
                 {
                     contactForUpdate.CallDurationSeconds = 0;
                     contactForUpdate.CallDuration = string.Empty;
-                    contactForUpdate.ContactBackground = "#ffffff";
+                    contactForUpdate.ContactBackground = ContactModel.WhiteColor;
                     contactForUpdate.ContactCallType = ContactModel.CallType.None;
                     contactForUpdate.CallChannelState = ContactModel.ChannelState.None;
                 }
@@ -342,9 +342,8 @@ namespace AutoHotKeyMelnoDex
         {
             if (string.IsNullOrEmpty(forwardNumber) == false)
             {
-                // The same character as DownwardsArrow, followed by two spaces, so "100" shows as
-                // "⮡  100".
-                var unicodeSymbol = '⮡';
+                // DownwardsArrow followed by two spaces, so "100" shows as "⮡  100".
+                var unicodeSymbol = DownwardsArrow;
                 var spaceSymbol = " ";
                 var delimeter = spaceSymbol + spaceSymbol;
                 var callwarding = unicodeSymbol + delimeter + forwardNumber;
