@@ -82,7 +82,6 @@ namespace AutoHotKeyMelnoDex
 			foreach (KeyValuePair<string, SchemaTabs> contactTabs in _contactListTabs.ContactTabs)
 			{
 				var tabName = contactTabs.Key;
-				var tabNameValue = contactTabs.Value.Name;
 
 				tabContent = new TabContent(contactTabs.Value.Name, contactTabs.Value.TemplateSize);
 				if (!TabNames.ContainsKey(tabName))

@@ -145,9 +145,7 @@ namespace AutoHotKeyMelnoDex
 
         private void FindContactsStatusTokens()
         {
-            // The new dictionary is only a placeholder; it is replaced by the CallManager's own
-            // extensions dictionary.
-            var presenceContactsDictionary = new Dictionary<string, SchemaCalls>();
+            Dictionary<string, SchemaCalls> presenceContactsDictionary;
             using (var scope = App.AutofacContainer.BeginLifetimeScope())
             {
                 var callManager = App.AutofacContainer.Resolve<CallManager>();
@@ -316,8 +314,8 @@ namespace AutoHotKeyMelnoDex
                 return;
             }
 
-            var startsWithOut = call.CallType.Contains("out");
-            if (startsWithOut)
+            var isOutgoing = call.CallType.Contains("out");
+            if (isOutgoing)
             {
                 contactForUpdate.ContactCallType = ContactModel.CallType.Outgoing;
             }

@@ -34,8 +34,7 @@ namespace AutoHotKeyMelnoDex
             {
                 // The callback reports success even when the call helper returns false; only the
                 // return value tells them apart.
-                var createUserCall = await Utilities.CreateUserCallAsync(phoneNumber);
-                isCallSucceed = createUserCall;
+                isCallSucceed = await Utilities.CreateUserCallAsync(phoneNumber);
                 taskCallCompletedCallBack?.Invoke(true, Resources.Call);
             }
             catch (WebException webEx)
@@ -62,8 +61,7 @@ namespace AutoHotKeyMelnoDex
             var isSucceed = false;
             try
             {
-                var sendUserRequest = await Utilities.SendUserRequestAsync(url);
-                isSucceed = sendUserRequest;
+                isSucceed = await Utilities.SendUserRequestAsync(url);
                 taskCompletedCallBack?.Invoke(true, message);
             }
             catch (WebException webEx)
@@ -100,8 +98,7 @@ namespace AutoHotKeyMelnoDex
                 var contactName = contact.Key;
                 string phoneNumber = string.Empty;
                 var internalDictionary = contact.Value;
-                var phoneNumbers = new Dictionary<string, string>();
-                phoneNumbers = internalDictionary.Numbers;
+                var phoneNumbers = internalDictionary.Numbers;
                 // Contacts without a Numbers map are skipped entirely; an empty map still adds the
                 // contact with an empty number.
                 if (phoneNumbers != null)
