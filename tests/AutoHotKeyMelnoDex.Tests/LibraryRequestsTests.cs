@@ -9,7 +9,7 @@ using Xunit;
 
 namespace AutoHotKeyMelnoDex.Tests
 {
-    public class LibraryJobsTests
+    public class LibraryRequestsTests
     {
         private static async Task<SchemaCalls> DownloadPresenceOf(string extensionKey)
         {
